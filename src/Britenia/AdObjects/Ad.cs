@@ -109,9 +109,8 @@ namespace Britenia.AdObjects
                     // decoded image.
                     tex = new Texture2D(2, 2);
                     tex.LoadImage(imageBytes);
-                    // The pivot is given in pixels from the texture size, e.g. 128×64 gives (64,
-                    // 32), although Sprite.Create reads the pivot as a 0–1 fraction.
-                    return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(tex.width / 2, tex.height / 2));
+                    // Sprite.Create reads the pivot as a 0–1 fraction, so (0.5, 0.5) is the centre.
+                    return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 }
             }
             catch(Exception e)
