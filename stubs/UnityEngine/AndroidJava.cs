@@ -10,9 +10,7 @@ namespace UnityEngine
 {
     public struct jvalue
     {
-        public bool z;
         public int i;
-        public float f;
         public IntPtr l;
     }
 
@@ -117,11 +115,7 @@ namespace UnityEngine
         public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args)
         {
             var method = (MethodInfo)Jvm.Get(methodID);
-            var values = method.GetParameters().Select((p, n) =>
-                p.ParameterType == typeof(int) ? args[n].i
-                : p.ParameterType == typeof(float) ? args[n].f
-                : p.ParameterType == typeof(bool) ? args[n].z
-                : Jvm.Get(args[n].l)).ToArray();
+            var values = method.GetParameters().Select((p, n) => p.ParameterType == typeof(int) ? args[n].i : Jvm.Get(args[n].l)).ToArray();
             method.Invoke(null, BindingFlags.DoNotWrapExceptions, null, values, null);
         }
     }
