@@ -164,22 +164,23 @@ public class SdkTests
     }
 
     [Fact]
-    public void SetGameState_SubmitsEachEntryTyped_ThenRaw()
+    public void SetGameState_SubmitsEachEntryOnceTyped_SkippingANullValue()
     {
         Game.InitWithNoAdReady();
         BriteniaSDK.Analytics.SetGameState(new Dictionary<string, object>
         {
             { "speed", 2.5 },
+            { "level", null },
             { "lives", (short)3 },
             { "score", 10L },
             { "won", true },
         });
         Assert.Equal(new[]
         {
-            "SubmitGameState(speed, 2.5: Single)", "SubmitGameState(speed, 2.5: Double)",
-            "SubmitGameState(lives, 3: Int32)", "SubmitGameState(lives, 3: Int16)",
-            "SubmitGameState(score, 10: String)", "SubmitGameState(score, 10: Int64)",
-            "SubmitGameState(won, True: Boolean)", "SubmitGameState(won, True: Boolean)",
+            "SubmitGameState(speed, 2.5: Single)",
+            "SubmitGameState(lives, 3: Int32)",
+            "SubmitGameState(score, 10: String)",
+            "SubmitGameState(won, True: Boolean)",
         }, Native);
     }
 
@@ -188,7 +189,7 @@ public class SdkTests
     {
         Game.InitWithNoAdReady();
         Game.Seconds(1);
-        Assert.Contains("SubmitPerformanceData(float[60], 60)", Native);
+        Assert.Equal(new[] { "SubmitPerformanceData(float[60], 60)" }, Native);
     }
 
     [Fact]
@@ -197,7 +198,7 @@ public class SdkTests
         Game.InitWithNoAdReady();
         Player.Pause();
         Player.Resume();
-        Assert.Contains("OnQuit()", Native);
+        Assert.Equal(new[] { "OnQuit()" }, Native);
         Assert.False(Game.QuitBeforeInit);
     }
 }

@@ -198,7 +198,7 @@ namespace Britenia
                 var ajo = _adsObject.Call<AndroidJavaObject>("ConsumeLastAdViewResultAsBinary");
                 // A zero raw pointer means the native side returned null, which is reported as an
                 // unsuccessful view.
-                if(ajo.GetRawObject().ToInt32() == 0)
+                if(ajo.GetRawObject() == IntPtr.Zero)
                 {
                     return new AdViewResult(false);
                 }
@@ -294,7 +294,7 @@ namespace Britenia
         {
             // A null Java list still invokes the callback, with an empty array and the placement
             // ID.
-            if(arrayObject.GetRawObject().ToInt32() == 0)
+            if(arrayObject.GetRawObject() == IntPtr.Zero)
             {
                 if (_callback != null)
                 {

@@ -93,16 +93,23 @@ namespace Britenia
                 return;
             }
 
-            _gameThread = GameObjectUtilties.CreateObjectWithBehaviour<GameThread>("BriteniaSDK");
+            // A retry after a refused Init keeps the game thread and trackers of the first call.
+            if (_gameThread == null)
+            {
+                _gameThread = GameObjectUtilties.CreateObjectWithBehaviour<GameThread>("BriteniaSDK");
+            }
 
             // The app ID is sent in lower case.
-            _sdkClass.CallStatic("Init", appID.ToLower(), _initCallbackListener, GetUnityActivity());
+            _sdkClass.CallStatic("Init", appID.ToLowerInvariant(), _initCallbackListener, GetUnityActivity());
 
-            // The trackers are created only once Init reaches the native call, so frame timing
+            // The trackers are created once Init first reaches the native call, so frame timing
             // starts before init succeeds.
-            _hmdTracker = new HMDRemoval(_gameThread);
+            if (_hmdTracker == null)
+            {
+                _hmdTracker = new HMDRemoval(_gameThread);
 
-            _performanceTrackerf = new PerformanceTracker(_gameThread);
+                _performanceTrackerf = new PerformanceTracker(_gameThread);
+            }
         }
 
         public static string GetAppSpecificConfig()

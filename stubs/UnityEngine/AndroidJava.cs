@@ -118,6 +118,11 @@ namespace UnityEngine
             var values = method.GetParameters().Select((p, n) => p.ParameterType == typeof(int) ? args[n].i : Jvm.Get(args[n].l)).ToArray();
             method.Invoke(null, BindingFlags.DoNotWrapExceptions, null, values, null);
         }
+
+        public static void DeleteLocalRef(IntPtr obj)
+        {
+            Jvm.Release(obj);
+        }
     }
 
     public static class AndroidJNIHelper
@@ -157,6 +162,15 @@ namespace UnityEngine
                 _handles[obj] = handle;
             }
             return handle;
+        }
+
+        /// <summary>
+        /// Lets go of the object behind that handle; the handle then stands for nothing.
+        /// </summary>
+        internal static void Release(IntPtr handle)
+        {
+            _handles.Remove(_byHandle[handle.ToInt32()]);
+            _byHandle[handle.ToInt32()] = null;
         }
 
         internal static object Get(IntPtr handle)

@@ -89,8 +89,10 @@ namespace Britenia.AdObjects
 
         public void DownloadThumbnailAsync(string size)
         {
-            // Unlike the other thumbnail methods, this has no null check on the collection.
-            _thumbnailCollection.Call("DownloadThumbnailAsync", size, _thumbnailDownloadListener);
+            if(_thumbnailCollection != null)
+            {
+                _thumbnailCollection.Call("DownloadThumbnailAsync", size, _thumbnailDownloadListener);
+            }
         }
 
         public string Name { get; private set; }

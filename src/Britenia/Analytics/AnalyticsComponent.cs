@@ -12,20 +12,23 @@ namespace Britenia.Analytics
         { }
 
         /// <summary>
-        /// Each entry is submitted twice: once with a typed value, then again with the raw object.
+        /// Each entry is submitted once, with a typed value.
         /// </summary>
         public void SetGameState(Dictionary<string, object> gameState)
         {
             foreach (var kv in gameState)
             {
                 HandleGameStateKV(kv);
-                BriteniaSDK.UnityInterfaceClass.CallStatic("SubmitGameState", kv.Key, kv.Value);
             }
         }
 
         private void HandleGameStateKV(KeyValuePair<string, object> kv)
         {
-            // A null value throws here and stops the remaining entries.
+            // A null value has no type to submit, so that entry is skipped.
+            if (kv.Value == null)
+            {
+                return;
+            }
             var t = kv.Value.GetType();
 
             if (t == typeof(string) || t == typeof(string))
@@ -44,9 +47,9 @@ namespace Britenia.Analytics
                 BriteniaSDK.UnityInterfaceClass.CallStatic("SubmitGameState", kv.Key, (bool)kv.Value);
                 return;
             }
-            // 64-bit and unsigned 32-bit types are not listed here, so long values go out as text;
-            // a UInt32 above Int32.MaxValue makes Convert.ToInt32 throw OverflowException.
-            if (t == typeof(byte) || t == typeof(Int16) || t == typeof(Int32) || t == typeof(sbyte) || t == typeof(UInt16) || t == typeof(UInt32))
+            // 64-bit types are not listed here, so long values go out as text, as does a UInt32
+            // above Int32.MaxValue.
+            if (t == typeof(byte) || t == typeof(Int16) || t == typeof(Int32) || t == typeof(sbyte) || t == typeof(UInt16) || (t == typeof(UInt32) && (UInt32)kv.Value <= Int32.MaxValue))
             {
                 BriteniaSDK.UnityInterfaceClass.CallStatic("SubmitGameState", kv.Key, Convert.ToInt32(kv.Value));
                 return;

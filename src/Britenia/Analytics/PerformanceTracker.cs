@@ -49,6 +49,7 @@ namespace Britenia.Analytics
             // The list is cleared only after the call returns, so the frames of a batch are never
             // sent twice.
             AndroidJNI.CallStaticVoidMethod(BriteniaSDK.UnityInterfaceClass.GetRawClass(), _submitDataMethodID, parameters);
+            AndroidJNI.DeleteLocalRef(parameters[0].l);
             _frameTimes.Clear();
         }
 
