@@ -169,7 +169,7 @@ namespace UnityEngine
         /// </summary>
         internal static void Release(IntPtr handle)
         {
-            _handles.Remove(_byHandle[handle.ToInt32()]);
+            _handles.Remove(Get(handle));
             _byHandle[handle.ToInt32()] = null;
         }
 
