@@ -108,7 +108,7 @@ namespace Britenia
             {
                 _hmdTracker = new HMDRemoval(_gameThread);
 
-                _performanceTrackerf = new PerformanceTracker(_gameThread);
+                _performanceTracker = new PerformanceTracker(_gameThread);
             }
         }
 
@@ -142,7 +142,7 @@ namespace Britenia
         }
 
         private static HMDRemoval _hmdTracker;
-        private static PerformanceTracker _performanceTrackerf;
+        private static PerformanceTracker _performanceTracker;
         private static SDKInitCallbackListener _initCallbackListener;
 
         public static string GetSDDir()
@@ -153,8 +153,7 @@ namespace Britenia
         internal static AndroidJavaObject GetUnityActivity()
         {
             AndroidJavaClass playerClass = new AndroidJavaClass("com/unity3d/player/UnityPlayer");
-            AndroidJavaObject activity = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-            return activity;
+            return playerClass.GetStatic<AndroidJavaObject>("currentActivity");
         }
     }
 }
