@@ -138,7 +138,7 @@ namespace Britenia
                         if (!IsLeavingForAd)
                         {
                             IsLeavingForAd = true;
-                            var a = BriteniaActivity.StartActivity(adDisplayMode);
+                            BriteniaActivity.StartActivity(adDisplayMode);
                         }
                     });
                 }
