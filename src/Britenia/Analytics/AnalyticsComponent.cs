@@ -31,7 +31,7 @@ namespace Britenia.Analytics
             }
             var t = kv.Value.GetType();
 
-            if (t == typeof(string) || t == typeof(string))
+            if (t == typeof(string))
             {
                 BriteniaSDK.UnityInterfaceClass.CallStatic("SubmitGameState", kv.Key, (string)kv.Value);
                 return;

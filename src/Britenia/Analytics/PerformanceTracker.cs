@@ -30,8 +30,7 @@ namespace Britenia.Analytics
 
         void Update()
         {
-            float deltaTime = Time.deltaTime;
-            _frameTimes.Add(deltaTime);
+            _frameTimes.Add(Time.deltaTime);
             // With 60 frames per batch, data is sent about once a second at 60 fps.
             if (_frameTimes.Count >= BUNDLE_SIZE)
             {
