@@ -304,13 +304,11 @@ public class ComfortWidget : MonoBehaviour {
         _lastCamera = eye;
         _lastDistance = distance;
 
-        Camera cam = eye;
-
-        Vector3 camForward = cam.transform.forward;
+        Vector3 camForward = eye.transform.forward;
         camForward.y = 0.0f;
         camForward.Normalize();
 
-        Vector3 position = cam.transform.position + camForward * distance;
+        Vector3 position = eye.transform.position + camForward * distance;
 
         AsyncPrefabFromResource.Instantiate("Britenia/ComfortWidgetPrefab", position, Quaternion.identity, OnWidgetPrefabReady);
 	}
@@ -464,8 +462,7 @@ public class ComfortWidget : MonoBehaviour {
 			textPos.y = startY + t*distance;
 			text.rectTransform.anchoredPosition = textPos;
 
-			Quaternion newRotTop = Quaternion.Euler(t*90f*direction, 0, 0);
-			text.rectTransform.localRotation = newRotTop;
+			text.rectTransform.localRotation = Quaternion.Euler(t*90f*direction, 0, 0);
 
 			textColor.a = Mathf.Clamp01(2f - 2f*factor);
 			text.color = textColor;
